@@ -2,6 +2,15 @@ using System.Windows.Forms;
 
 namespace ResusciAnneWirelessSkillReporter
 {
+    static class Program
+    {
+        [System.STAThread]
+        static void Main(string[] args)
+        {
+            new SingleInstanceController().Run(args);
+        }
+    }
+
     /// <summary>
     /// Uses the VisualBasic application base only for single-instance start-up.
     /// </summary>
