@@ -83,6 +83,20 @@ namespace ResusciAnneWirelessSkillReporter
             InitVariables();
         }
 
+        private void InitVariables()
+        {
+            f_in_box__control1 = new f_in_box__control();
+            f_in_box__control1.Dock = DockStyle.Fill;
+            f_in_box__control1.OnFlashCall += f_in_box__control1_OnFlashCall;
+            this.Controls.Add(f_in_box__control1);
+            flashProxy = new ExternalInterfaceProxy(f_in_box__control1);
+
+            ReadAppSettingsAndSetZalrevelDomain();
+            licenseManager = new LicenseManager(enableZalrevelDomain);
+
+            manikinManager = new ManikinCommunicationWrapper(this, UpdateManikinValues, UpdateTestResult, UpdateTimer, ShowMessage);
+        }
+
         #region Properties
 
         public static string AssemblyDirectory
@@ -394,6 +408,8 @@ namespace ResusciAnneWirelessSkillReporter
             {
                 if (appReady)
                 {
+                    f_in_box__control1.Dispose();
+                    bFlashContainerUnloaded = true;
                 }
             }
             catch(Exception e)
@@ -414,11 +430,11 @@ namespace ResusciAnneWirelessSkillReporter
         // Initializes the manikin and flash
         private bool InitTheConnectionToManikins(ref string errorStr)
         {
-            // Only the manikin selection decides the result. A missing Flash file sets errorStr
-            // and is traced, but the method still returns true.
+            // Only the manikin connection and selection decide the result. A missing Flash file
+            // sets errorStr and is traced, but the method still returns true.
             bool bLoadError = false;
 
-            if (LetTheUserChooseManikins())
+            if (ConnectToManikins() && LetTheUserChooseManikins())
             {
                 if (!LoadAndShowFlashContainer())
                 {
