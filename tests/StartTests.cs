@@ -20,7 +20,7 @@ public class StartTests
         using (AnswerDialogs(f => { shownTitle = f.Text; f.Close(); }))
             Assert.False((bool)Invoke(form, "CheckLicense"));
         Assert.Equal("SkillReporter", shownTitle);
-        Assert.Equal("false", ConfigurationManager.AppSettings["enableZalrevelDomain"]);
+        Assert.Equal("false", ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).AppSettings.Settings["enableZalrevelDomain"].Value);
     }
 
     [Fact]
