@@ -1,5 +1,4 @@
 using System;
-using System.Configuration;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -20,7 +19,7 @@ public class StartTests
         using (AnswerDialogs(f => { shownTitle = f.Text; f.Close(); }))
             Assert.False((bool)Invoke(form, "CheckLicense"));
         Assert.Equal("SkillReporter", shownTitle);
-        Assert.Equal("false", ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).AppSettings.Settings["enableZalrevelDomain"].Value);
+        Assert.Contains("<add key=\"enableZalrevelDomain\" value=\"false\" />", File.ReadAllText(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile));
     }
 
     [Fact]
