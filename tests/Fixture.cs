@@ -99,7 +99,7 @@ static class Fixture
     public static void PumpUntil(Func<bool> done)
     {
         Stopwatch watch = Stopwatch.StartNew();
-        while (!done() && watch.ElapsedMilliseconds < 5000)
+        while (!done() && watch.ElapsedMilliseconds < 10000)
         {
             Application.DoEvents();
             Thread.Sleep(20);

@@ -19,7 +19,29 @@ public class StartTests
         using (AnswerDialogs(f => { shownTitle = f.Text; f.Close(); }))
             Assert.False((bool)Invoke(form, "CheckLicense"));
         Assert.Equal("SkillReporter", shownTitle);
-        Assert.Contains("<add key=\"enableZalrevelDomain\" value=\"false\" />", File.ReadAllText(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile));
+    }
+
+    [Fact]
+    public void StartWritesEmptyAppSettingsAndASecondLaunchLeavesTheFirstRunning()
+    {
+        string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+        foreach (string file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "*.dll").Concat(new[] { Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Program.exe") }))
+            File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
+        string config = Path.Combine(folder, "Program.exe.config"), written = "<add key=\"enableZalrevelDomain\" value=\"false\" />";
+        ProcessStartInfo start = new ProcessStartInfo("mono", "Program.exe") { WorkingDirectory = folder, UseShellExecute = false };
+        Process first = Process.Start(start);
+        try
+        {
+            PumpUntil(() => File.Exists(config) && File.ReadAllText(config).Contains(written));
+            Assert.Contains(written, File.ReadAllText(config));
+            Assert.True(Process.Start(start).WaitForExit(10000));
+            Assert.False(first.HasExited);
+        }
+        finally
+        {
+            first.Kill();
+            Directory.Delete(folder, true);
+        }
     }
 
     [Fact]
