@@ -12,6 +12,8 @@ using static Fixture;
 
 public class FlashCallTests
 {
+    private static readonly string ExportFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "HighScoreList.csv");
+
     private static Manikin Adult()
     {
         return new Manikin("Adult", "QCPR", null);
@@ -25,7 +27,6 @@ public class FlashCallTests
     [Fact]
     public void HandshakeOpensTheWayIntoTheMovie()
     {
-        string export = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "HighScoreList.csv");
         MainForm form = NewForm(Adult());
         string errorStr;
         Assert.True(StartBehindLicence(form, out errorStr, Click("okButton")));
@@ -34,8 +35,8 @@ public class FlashCallTests
 
         Assert.Equal(MainForm.AssemblyDirectory, CallFromMovie(form, "SetSWFIsReady"));
         CallFromMovie(form, "ExportHighScoreList");
-        Assert.Equal("The high score list was exported to " + export, MovieCalls(form, "ShowMessage").Single().Arguments[0]);
-        File.Delete(export);
+        Assert.Equal("The high score list was exported to " + ExportFile, MovieCalls(form, "ShowMessage").Single().Arguments[0]);
+        File.Delete(ExportFile);
     }
 
     [Fact]
@@ -132,7 +133,6 @@ public class FlashCallTests
     [Fact]
     public void SavedResultsAreListedLoadedDeletedResetAndExported()
     {
-        string export = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "HighScoreList.csv");
         Manikin manikin = Adult();
         MainForm form = ReadyForm(manikin);
         CallFromMovie(form, "StartTest", 0);
@@ -147,8 +147,8 @@ public class FlashCallTests
         Assert.Equal(100.0, entry["Score"]);
 
         CallFromMovie(form, "ExportHighScoreList");
-        Assert.Equal("\"Ann \"\"A\"\", B\",\"" + entry["Date"] + "\",\"" + entry["Time"] + "\",\"100\",\"1\",\"50\",\"0\",\"0\"", File.ReadAllLines(export)[1]);
-        File.Delete(export);
+        Assert.Equal("\"Ann \"\"A\"\", B\",\"" + entry["Date"] + "\",\"" + entry["Time"] + "\",\"100\",\"1\",\"50\",\"0\",\"0\"", File.ReadAllLines(ExportFile)[1]);
+        File.Delete(ExportFile);
 
         CallFromMovie(form, "LoadResult", "Bob", entry["Date"], entry["Time"]);
         Assert.Equal(-1.0, MovieCalls(form, "ShowResult").Last().Arguments[0]);
