@@ -204,10 +204,11 @@ namespace ManikinCommunication
             if (session == null || session.LastResult == null)
                 return;
 
+            DateTime now = DateTime.Now;
             Dictionary<string, object> entry = new Dictionary<string, object>(session.LastResult);
             entry["Name"] = name;
-            entry["Date"] = DateTime.Now.ToString("yyyy-MM-dd");
-            entry["Time"] = DateTime.Now.ToString("HH:mm:ss");
+            entry["Date"] = now.ToString("yyyy-MM-dd");
+            entry["Time"] = now.ToString("HH:mm:ss");
             List<Dictionary<string, object>> list = highScoreLists[IsInfant(session) ? INFANT_LIST : ADULT_LIST];
             list.Add(entry);
             list.Sort((a, b) => ((int)b["Score"]).CompareTo((int)a["Score"]));
