@@ -209,10 +209,10 @@ namespace ManikinCommunication
             entry["Name"] = name;
             entry["Date"] = now.ToString("yyyy-MM-dd");
             entry["Time"] = now.ToString("HH:mm:ss");
-            List<Dictionary<string, object>> list = highScoreLists[IsInfant(session) ? INFANT_LIST : ADULT_LIST];
-            list.Add(entry);
-            list.Sort((a, b) => ((int)b["Score"]).CompareTo((int)a["Score"]));
-            updateTestResult(new ArrayList(list), ManikinEvents.HIGH_SCORE_UPDATED, id);
+            int list = IsInfant(session) ? INFANT_LIST : ADULT_LIST;
+            highScoreLists[list].Add(entry);
+            highScoreLists[list].Sort((a, b) => ((int)b["Score"]).CompareTo((int)a["Score"]));
+            SendHighScoreList(list);
         }
 
         public void StartTestAll()
