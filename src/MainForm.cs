@@ -430,8 +430,8 @@ namespace ResusciAnneWirelessSkillReporter
         // Initializes the manikin and flash
         private bool InitTheConnectionToManikins(ref string errorStr)
         {
-            // Only the manikin connection and selection decide the result. A missing Flash file
-            // sets errorStr and is traced, but the method still returns true.
+            // A missing or rejected Flash file sets errorStr, is traced and fails the start, like
+            // a failed manikin connection or selection.
             bool bLoadError = false;
 
             if (ConnectToManikins() && LetTheUserChooseManikins())
@@ -440,6 +440,7 @@ namespace ResusciAnneWirelessSkillReporter
                 {
                     errorStr = "Could not load the Flash file!";
                     Trace.WriteLine(errorStr, THIS_CLASS_STR);
+                    bLoadError = true;
                 }
             }
             else

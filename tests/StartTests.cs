@@ -110,13 +110,13 @@ public class StartTests
     }
 
     [Fact]
-    public void MissingMovieIsTracedAndTheStartGoesOn()
+    public void MissingMovieIsTracedAndEndsTheStart()
     {
         MainForm form = NewForm(new Manikin("Adult", "QCPR", null));
         MainForm.FlashPathStr = Path.Combine(MovieFolder, "missing");
         StringWriter trace = CaptureTrace();
         string errorStr;
-        Assert.True(StartBehindLicence(form, out errorStr, Click("okButton")));
+        Assert.False(StartBehindLicence(form, out errorStr, Click("okButton")));
         Assert.Equal("Could not load the Flash file!", errorStr);
         Assert.Contains(errorStr, trace.ToString());
         Assert.Equal(false, CallFromMovie(form, "IsFlashReady"));
