@@ -611,7 +611,7 @@ namespace ResusciAnneWirelessSkillReporter
         /// </summary>
         private void UpdateManikinValues(ManikinEvents manEvent, params object[] args)
         {
-            switch ((ManikinEvents)manEvent)
+            switch (manEvent)
             {
                 case ManikinEvents.HANDS_OFF_EVENT:
                     SetHandsOff((int)args[0], (int)args[1], (int)args[2]);
@@ -823,19 +823,19 @@ namespace ResusciAnneWirelessSkillReporter
                     // ExternalInterface numbers arrive boxed as double. The cast to int truncates,
                     // so 2.0 gives 2 and 2.7 also gives 2. A non-number argument throws
                     // InvalidCastException.
-                    returnValue = StartTest((double)((object[])call.Arguments)[0]);
+                    returnValue = StartTest((double)call.Arguments[0]);
                     break;
 
                 case "StopTest":
-                    StopTest((double)((object[])call.Arguments)[0]);
+                    StopTest((double)call.Arguments[0]);
                     break;
 
                 case "CancelTest":
-                    CancelTest((double)((object[])call.Arguments)[0]);
+                    CancelTest((double)call.Arguments[0]);
                     break;
 
                 case "SaveTest":
-                    SaveTest((double)((object[])call.Arguments)[0], (string)((object[])call.Arguments)[1]);
+                    SaveTest((double)call.Arguments[0], (string)call.Arguments[1]);
                     break;
 
                 case "StartTestAll":
@@ -851,7 +851,7 @@ namespace ResusciAnneWirelessSkillReporter
                     break;
 
                 case "SaveTestAll":
-                    SaveTestAll(((object[])call.Arguments)[0]);
+                    SaveTestAll(call.Arguments[0]);
                     break;
 
                 case "ExportHighScoreList":
@@ -863,15 +863,15 @@ namespace ResusciAnneWirelessSkillReporter
                     break;
 
                 case "LoadResult":
-                    LoadResult((string)((object[])call.Arguments)[0], (string)((object[])call.Arguments)[1], (string)((object[])call.Arguments)[2]);
+                    LoadResult((string)call.Arguments[0], (string)call.Arguments[1], (string)call.Arguments[2]);
                     break;
 
                 case "DeleteHighScoreEntry":
-                    returnValue = DeleteHighScoreEntry((string)((object[])call.Arguments)[0], (string)((object[])call.Arguments)[1], (string)((object[])call.Arguments)[2]);
+                    returnValue = DeleteHighScoreEntry((string)call.Arguments[0], (string)call.Arguments[1], (string)call.Arguments[2]);
                     break;
 
                 case "ResetHighScoreList":
-                    ResetHighScoreList((double)((object[])call.Arguments)[0]);
+                    ResetHighScoreList((double)call.Arguments[0]);
                     break;
 
                 case "LoadSettings":
@@ -881,7 +881,7 @@ namespace ResusciAnneWirelessSkillReporter
                     break;
 
                 case "SaveSettings":
-                    SaveSettings(((object[])call.Arguments)[0], manikinManager.HasInfantManikin());
+                    SaveSettings(call.Arguments[0], manikinManager.HasInfantManikin());
                     break;
 
                 case "ResetSettingToDefault":
@@ -893,14 +893,14 @@ namespace ResusciAnneWirelessSkillReporter
                     break;
 
                 case "GetManikinType":
-                    returnValue = GetManikinType((double)((object[])call.Arguments)[0]);
+                    returnValue = GetManikinType((double)call.Arguments[0]);
                     break;
 
                 case "GetManikinVariant":
-                    returnValue = GetManikinVariant((double)((object[])call.Arguments)[0]);
+                    returnValue = GetManikinVariant((double)call.Arguments[0]);
                     break;
                 case "GetManikinUserDefinedName":
-                    returnValue = GetManikinUserDefinedName((double)((object[])call.Arguments)[0]);
+                    returnValue = GetManikinUserDefinedName((double)call.Arguments[0]);
                     break;
 
             }//switch
