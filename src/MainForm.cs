@@ -422,9 +422,7 @@ namespace ResusciAnneWirelessSkillReporter
 
         private bool CheckIfTheSWFfileExists(string absoluteFlashPathStr)
         {    
-            var absoluteFlashFile = File.Exists(absoluteFlashPathStr);
-
-            return absoluteFlashFile;    
+            return File.Exists(absoluteFlashPathStr);
         }
 
         // Initializes the manikin and flash
