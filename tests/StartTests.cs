@@ -12,7 +12,7 @@ using static Fixture;
 public class StartTests
 {
     [Fact]
-    public void LicenceCheckRefusesAfterSayingSoAndAppSettingsAreWritten()
+    public void LicenceCheckRefusesAfterSayingSo()
     {
         MainForm form = NewForm();
         string shownTitle = null;
